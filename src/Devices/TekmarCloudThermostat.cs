@@ -1,0 +1,512 @@
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.Support;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace SOLNOTEC.Devices {
+    /// <summary>
+    /// One thermostat reached through the cloud hub. Reads arrive through update(); the set and
+    /// send methods change local state at once and hold the sent value, so reads that are not yet
+    /// current do not undo it.
+    /// </summary>
+    public class TekmarCloudThermostat : CPLLCHVACDevice, ICPLLCCloudThermostat {
+        private readonly SOLNOTECTekmarCloud cloud;
+        private readonly object syncLock = new object();
+        /// <summary>
+        /// Maps a command key to the text sent and the UTC time its hold ends. It is changed under
+        /// syncLock. A later read of that key is ignored until the read matches the text or the
+        /// hold ends.
+        /// </summary>
+        private readonly Dictionary<string, KeyValuePair<string, DateTime>> pendingValues = new Dictionary<string, KeyValuePair<string, DateTime>>();
+        private bool hubScale;
+        public const int cHoldSeconds = 45;
+        public const int cReadSeconds = 5;
+        private bool supportsSet;
+        private double lastSlabSetpoint;
+        private SOLNOTECTimer readTimer;
+        private string slabOffValue = string.Empty;
+        private string addressValue = string.Empty;
+        private string typeValue = string.Empty;
+        private string productValue = string.Empty;
+        private bool setpointControl;
+        private bool floorOnly;
+        private double airTempValue;
+        private bool airTempPresent;
+        private string demandValue = string.Empty;
+        internal TekmarCloudThermostat(SOLNOTECTekmarCloud parent, string building, string address, string serial, bool isSetpointControl) {
+            cloud = parent;
+            this.building = building;
+            setAddress(address);
+            setSetpointControl(isSetpointControl);
+            ID = serial;
+            Address = address.Trim();
+            SerialNumber = serial;
+            Manufacturer = "Tekmar";
+            hasSync = true;
+            isAvailable = true;
+        }
+
+        public string building { get; set; } = string.Empty;
+
+        public string address => addressValue;
+        private void setAddress(string value) {
+            addressValue = value;
+        }
+        public string prefix { get; set; } = string.Empty;
+
+        public string type => typeValue;
+        private void setType(string value) {
+            typeValue = value;
+        }
+        public string product => productValue;
+        private void setProduct(string value) {
+            productValue = value;
+        }
+        public bool isSetpointControl => setpointControl;
+        private void setSetpointControl(bool value) {
+            setpointControl = value;
+        }
+        public bool isFloorOnly => floorOnly;
+        private void setFloorOnly(bool value) {
+            floorOnly = value;
+        }
+        public double airTemp => airTempValue;
+        private void setAirTemp(double value) {
+            airTempValue = value;
+        }
+        public bool hasAirTemp => airTempPresent;
+        private void setHasAirTemp(bool value) {
+            airTempPresent = value;
+        }
+        public string demand => demandValue;
+        private void setDemand(string value) {
+            demandValue = value;
+        }
+        public bool isCalling => (demand.Length > 0) && !demand.Equals("OFF", StringComparison.OrdinalIgnoreCase);
+
+        public override string ToString() {
+            return $@"{base.ToString()}
+Model {Model}
+{(isSetpointControl ? "TUXnet" : (isFloorOnly ? "slab_setpoint" : "SBXnet "))}, Mode {currentMode}, Fan {currentFanMode}, Heat {heat.value}, Cool {cool.value}, Auto {auto.value}, Demand {demand}, {(hasSlab ? $"Floor {floorTemp}, Slab {slab.value} on {slabOn}, " : string.Empty)}Air {airTemp}, Temp {currentTemp}, Humidity {humidity}, Available {isAvailable}";
+        }
+
+        public void dispose() {
+            onConsole?.Invoke($"Address {Address}:{nameof(dispose)}()");
+            lock (syncLock) {
+                readTimer?.Dispose(); readTimer = null;
+            }
+        }
+
+        /// <summary>
+        /// Turns a hub reading into the controller's scale. Celsius values are rounded to half
+        /// degrees and Fahrenheit values to whole degrees, with midpoints rounded away from zero;
+        /// e.g. 21.3 gives 21.5 and 71.5 gives 72.
+        /// </summary>
+        private double scale2hub(double fahrenheit) {
+            onConsole?.Invoke($"Address {Address} {nameof(scale2hub)} {fahrenheit}");
+            double temp = hubScale == isCentigrade ? fahrenheit : (isCentigrade ? SOLNOTECTekmarCloud.toCelsius(fahrenheit) : SOLNOTECTekmarCloud.toFahrenheit(fahrenheit));
+            return isCentigrade ? Math.Round(temp * 2, MidpointRounding.AwayFromZero) / 2 : Math.Round(temp, MidpointRounding.AwayFromZero);
+        }
+        /// <summary>
+        /// Formats a controller value for the hub. Half degrees are written with "0.0#" when
+        /// hubScale is set, otherwise whole degrees, always in invariant culture so the decimal
+        /// point is '.'; e.g. 21 gives "21.0" and 70.4 gives "70".
+        /// </summary>
+        private string hub2String(double roundedTemp) {
+            onConsole?.Invoke($"Address {Address} {nameof(hub2String)} {roundedTemp}");
+            double temp = hubScale == isCentigrade ? roundedTemp : (hubScale ? SOLNOTECTekmarCloud.toCelsius(roundedTemp) : SOLNOTECTekmarCloud.toFahrenheit(roundedTemp));
+            return hubScale ? (Math.Round(temp * 2, MidpointRounding.AwayFromZero) / 2).ToString("0.0#", CultureInfo.InvariantCulture) : Math.Round(temp, MidpointRounding.AwayFromZero).ToString("0", CultureInfo.InvariantCulture);
+        }
+        /// <summary>
+        /// Sets a range's limits from the hub's min and max, or from the given Fahrenheit defaults,
+        /// converted when hubScale is set. Limits are snapped inward to the step. The 0.0001 keeps
+        /// a value already on a step from moving a whole step; e.g. 4.5 C gives 9 - 0.0001, ceiled
+        /// to 9, times 0.5, which is 4.5.
+        /// </summary>
+        private void SetScale(SOLNOTECRange range, JObject scales, double minF, double maxF) {
+            onConsole?.Invoke($"Address {Address} {nameof(SetScale)} {minF}, {maxF}");
+            if (!SOLNOTECTekmarCloud.tryGetDouble(scales?["min"], out double result)) {
+                result = hubScale ? SOLNOTECTekmarCloud.toCelsius(minF) : minF;
+            }
+
+            if (!SOLNOTECTekmarCloud.tryGetDouble(scales?["max"], out double result2)) {
+                result2 = hubScale ? SOLNOTECTekmarCloud.toCelsius(maxF) : maxF;
+            }
+
+            double num = isCentigrade ? 0.5 : 1;
+            range.min = Math.Ceiling(scale2hub(result) / num - 0.0001) * num;
+            range.max = Math.Floor(scale2hub(result2) / num + 0.0001) * num;
+            range.step = num;
+            // A value outside the new limits falls back to 21 (Celsius) or 70 (Fahrenheit).
+            if (range.value < range.min || range.value > range.max) {
+                range.value = (isCentigrade ? 21 : 70);
+            }
+        }
+        public void setScale(bool celsius) {
+            onConsole?.Invoke($"Address {Address} {nameof(setScale)} {celsius}");
+            lock (syncLock) {
+                if (isCentigrade == celsius) {
+                    return;
+                }
+
+                isCentigrade = celsius;
+                // Makes the next update() rerun setSupports, so the ranges are rebuilt in the new
+                // scale.
+                supportsSet = false;
+            }
+        }
+
+        private static JObject getSection(JObject data, string key) {
+            return data?["data"]?[key] as JObject;
+        }
+        private static string mapMode(string value) {
+            string text = (value ?? string.Empty).Trim().ToLowerInvariant();
+            return text switch {
+                "heat_setpoint" => "HEAT",
+                "heat" => "HEAT",
+                "cool_setpoint" => "COOL",
+                "aux" => "AUX",
+                "orc" => "Auto",
+                "fan_mode" => "Auto",
+                _ => "OFF"
+            };
+        }
+        /// <summary>
+        /// Returns true while a sent value is still held and the read differs from it. The match is
+        /// exact text, so a read equal in number but formatted differently stays skipped until the
+        /// hold ends. Callers hold syncLock.
+        /// </summary>
+        private bool skipValue(string key, string text) {
+            onConsole?.Invoke($"Address {Address} {nameof(skipValue)} {key} {text}");
+            if (!pendingValues.TryGetValue(key, out KeyValuePair<string, DateTime> value)) {
+                return false;
+            }
+
+            if (DateTime.UtcNow > value.Value || value.Key == text) {
+                pendingValues.Remove(key);
+                return false;
+            }
+
+            return true;
+        }
+        private static string getValue(JObject value) {
+            return SOLNOTECTekmarCloud.getString(value?["value"]);
+        }
+        /// <summary>
+        /// Applies one hub read under syncLock. The scale and capabilities are set first because
+        /// every scale2hub call below depends on them. Any exception is reported, not thrown, so
+        /// the fields set before it stay updated.
+        /// </summary>
+        void ICPLLCCloudThermostat.update(JObject data, bool Celsius, bool connected, ICPLLCCloudSender sender) {
+            onConsole?.Invoke($"Address {Address} update, isAvailable {connected}");
+            try {
+                lock (syncLock) {
+                    isCentigrade = Celsius;
+                    JObject jObject = getSection(data, "scales");
+                    // hubScale is true only for the exact text "Fahrenheit".
+                    hubScale = getValue(jObject) == "Fahrenheit";
+                    // Capabilities and ranges are built on the first read and again only after
+                    // setScale changes the scale.
+                    if (!supportsSet) {
+                        setSupports(data);
+                    }
+
+                    setType(SOLNOTECTekmarCloud.getString(data, "type"));
+                    setProduct(SOLNOTECTekmarCloud.getString(data, "product"));
+                    FirmwareVersion = SOLNOTECTekmarCloud.getString(data, "firmware_version");
+                    isAvailable = connected;
+                    setDemand(SOLNOTECTekmarCloud.getString(data, "demand"));
+                    processName(SOLNOTECTekmarCloud.getString(data, "float_setpoint"));
+                    JObject jObject2 = getSection(data, "heat_setpoint");
+                    if (!skipValue("heat_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out double result)) {
+                        heat.value = scale2hub(result);
+                    }
+
+                    jObject2 = getSection(data, "cool_setpoint");
+                    if (!skipValue("cool_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
+                        cool.value = scale2hub(result);
+                    }
+
+                    jObject2 = getSection(data, "setpoint");
+                    if (!skipValue("setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
+                        auto.value = scale2hub(result);
+                    }
+
+                    jObject2 = getSection(data, "slab_setpoint");
+                    // A slab setpoint that is missing or 0 is not stored and reads as slab off.
+                    // Floor-only units take slabOn from the mode instead.
+                    if (hasSlab && !skipValue("slab_setpoint", getValue(jObject2))) {
+                        bool flag = SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result) && result != 0;
+                        if (flag) {
+                            slab.value = scale2hub(result);
+                            lastSlabSetpoint = slab.value;
+                        }
+
+                        if (!isFloorOnly) {
+                            slabOn = flag;
+                        }
+                    }
+
+                    // Setpoint-control units have no mode, so their currentMode stays as set in
+                    // setSupports.
+                    if (!isSetpointControl && !skipValue("mode", SOLNOTECTekmarCloud.getString(data, "mode"))) {
+                        currentMode = mapMode(SOLNOTECTekmarCloud.getString(data, "mode"));
+                        acMode = currentMode;
+                        isOn = currentMode != "OFF";
+                        if (isFloorOnly) {
+                            slabOn = isOn;
+                        }
+                    }
+
+                    // On dual-setpoint units auto shows the setpoint of the active side: cool in
+                    // COOL mode, heat otherwise.
+                    if (!isSetpointControl && !isFloorOnly) {
+                        auto.value = currentMode == "COOL" ? cool.value : heat.value;
+                    }
+
+                    jObject2 = getSection(data, "fan_mode");
+                    if (hasFan && !skipValue("fan_mode", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
+                        // A fan value of 0 means FanAuto; any other number means continuous.
+                        currentFanMode = ((result == 0) ? "FanAuto" : "FanContinuous");
+                    }
+
+                    JObject jObject3 = data?["inputTemperatures"] as JObject;
+                    setHasAirTemp(SOLNOTECTekmarCloud.tryGetDouble(jObject3?["airTemperature"], out result));
+                    if (hasAirTemp) {
+                        setAirTemp(scale2hub(result));
+                    }
+
+                    // slab_setpoint under inputTemperatures is preferred over floorTemperature as
+                    // the floor reading.
+                    hasFloorTemp = SOLNOTECTekmarCloud.tryGetDouble(jObject3?["slab_setpoint"], out result) || SOLNOTECTekmarCloud.tryGetDouble(jObject3?["floorTemperature"], out result);
+                    if (hasFloorTemp) {
+                        floorTemp = scale2hub(result);
+                    }
+
+                    // Source order for currentTemp: floor on floor-only units, then air, then
+                    // floor, then outdoor.
+                    bool flag2 = isFloorOnly && hasFloorTemp;
+                    hasCurrentTemp = flag2 || hasAirTemp || hasFloorTemp || SOLNOTECTekmarCloud.tryGetDouble(data?["outdoorTemperature"], out result);
+                    if (flag2) {
+                        currentTemp = floorTemp;
+                    } else if (hasAirTemp) {
+                        currentTemp = airTemp;
+                    } else if (hasFloorTemp) {
+                        currentTemp = floorTemp;
+                    } else if (SOLNOTECTekmarCloud.tryGetDouble(data?["outdoorTemperature"], out result)) {
+                        currentTemp = scale2hub(result);
+                    }
+
+                    // Humidity counts only when it is above 0 and at most 100.
+                    hasHumidity = (SOLNOTECTekmarCloud.tryGetDouble(jObject3?["indoorHumidity"], out result) && (result > 0) && (result <= 100));
+                    if (hasHumidity) {
+                        humidity = result;
+                    }
+                }
+            } catch (Exception exception) {
+                onException?.Invoke("Address " + Address + ":update()", exception);
+            }
+        }
+        private void processName(string input) {
+            onConsole?.Invoke($"Address {Address} {nameof(processName)} {input}");
+            string text = (input ?? string.Empty).Trim();
+            // A name with no letters is replaced by a generated one. The prefix is always added.
+            if (!text.Any(char.IsLetter)) {
+                text = (isSetpointControl ? "SOLNOTEC_TU" : "SOLNOTEC_SBX") + " " + Model + " " + Address;
+            }
+
+            Name = prefix + text;
+        }
+        /// <summary>
+        /// Works out capabilities from which sections the read contains. A unit with a setpoint but
+        /// no heat or cool setpoint is treated as setpoint control. A slab with neither heat nor
+        /// cool is floor only.
+        /// </summary>
+        private void setSupports(JObject data) {
+            onConsole?.Invoke($"Address {Address} {nameof(setSupports)} initial");
+            Model = SOLNOTECTekmarCloud.getString(data, "model");
+            JObject jObject = getSection(data, "heat_setpoint");
+            JObject jObject2 = getSection(data, "cool_setpoint");
+            JObject jObject3 = getSection(data, "slab_setpoint");
+            JObject jObject4 = getSection(data, "setpoint");
+            JObject jObject5 = getSection(data, "mode");
+            JObject jObject6 = getSection(data, "fan_mode");
+            setSetpointControl(isSetpointControl || ((jObject4 != null) && (jObject == null) && (jObject2 == null)));
+            hasSlab = !isSetpointControl && (jObject3 != null);
+            setFloorOnly(hasSlab && (jObject == null) && (jObject2 == null));
+            hasThermostat = !isFloorOnly;
+            useSingleSetPoint = isSetpointControl;
+            SetScale(heat, jObject, 40.0, 95.0);
+            SetScale(cool, jObject2, 50.0, 100.0);
+            SetScale(slab, jObject3, 40.0, 122.0);
+            // Auto uses the heat section's limits when there is no setpoint section.
+            SetScale(auto, jObject4 ?? jObject, 40.0, 190.0);
+            lastSlabSetpoint = slab.value;
+            slabOffValue = string.Empty;
+            // When several entries have func OFF, the last one sets slabOffValue.
+            foreach (JObject item in ((jObject3?["info"] as JArray) ?? new JArray()).OfType<JObject>()) {
+                if (SOLNOTECTekmarCloud.getString(item, "func").Equals("OFF", StringComparison.OrdinalIgnoreCase)) {
+                    slabOffValue = SOLNOTECTekmarCloud.getString(item, "value");
+                }
+            }
+            // The slab can be switched only on floor-only units, or when the hub lists an OFF
+            // value to send.
+            hasSlabSwitch = hasSlab && (isFloorOnly || (slabOffValue.Length > 0));
+            modes.Clear();
+            if (!isSetpointControl && !isFloorOnly) {
+                IEnumerable<JObject> source = ((jObject5?["info"] as JArray) ?? new JArray()).OfType<JObject>();
+                Func<JObject, string> func = (JObject x) => SOLNOTECTekmarCloud.getString(x, "value");
+                Func<JObject, string> keySelector = x => func(x);
+                List<string> list = source.Select(keySelector).ToList();
+                // If the hub lists no modes, OFF and HEAT are assumed.
+                if (list.Count == 0) {
+                    list = new List<string> { "OFF", "HEAT" };
+                }
+
+                modes.Add("OFF", "OFF");
+                if (list.Contains("HEAT", StringComparer.OrdinalIgnoreCase)) {
+                    modes["HEAT"] = "HEAT";
+                }
+
+                if (list.Contains("COOL", StringComparer.OrdinalIgnoreCase)) {
+                    modes["COOL"] = "COOL";
+                }
+
+                // Keys are the controller's mode names and values are the text sent. A device
+                // listing FanAuto gets it exposed as AUX.
+                if (list.Contains("FanAuto", StringComparer.OrdinalIgnoreCase)) {
+                    modes["AUX"] = "FanAuto";
+                }
+            }
+
+            currentMode = (isSetpointControl ? "HEAT" : "OFF");
+            fanModes.Clear();
+            // Fan names map to the value sent. Units with a slab get no fan modes.
+            if (jObject6 != null && !hasSlab) {
+                fanModes.Add("FanAuto", "0");
+                fanModes.Add("FanContinuous", "CONTINUOUS");
+                currentFanMode = "FanAuto";
+            }
+
+            supportsSet = true;
+        }
+        /// <summary>
+        /// Holds the value before sending, so a read that arrives during the send is already
+        /// skipped. A failed send drops the hold so reads apply again. Nothing is held or sent once
+        /// the cloud is closed.
+        /// </summary>
+        private void sendToDevice(string key, string value) {
+            onConsole?.Invoke($"Address {Address} {nameof(sendToDevice)} {key} {value}");
+            if (cloud.isClosed()) {
+                return;
+            }
+
+            lock (syncLock) {
+                pendingValues[key] = new KeyValuePair<string, DateTime>(value, DateTime.UtcNow.AddSeconds(45.0));
+            }
+
+            if (!cloud.sendCommand(this, key, value)) {
+                lock (syncLock) {
+                    pendingValues.Remove(key);
+                }
+            }
+
+            // Each send replaces the read timer, so only the newest send's timer asks for a sync.
+            lock (syncLock) {
+                readTimer?.Dispose();
+                readTimer = new SOLNOTECTimer(TimerElapsed, 5.0, false, false);
+            }
+        }
+
+        public override void sendModeCommand(string mode) {
+            onConsole?.Invoke($"Address {Address} {nameof(sendModeCommand)}, mode = {mode}");
+            // Unknown or null modes are ignored. Local state changes before the send so it shows
+            // at once.
+            if (!modes.TryGetValue(mode ?? string.Empty, out string value)) {
+                return;
+            }
+
+            currentMode = mode;
+            isOn = mode != "OFF";
+            sendToDevice("mode", value);
+        }
+
+        public override void sendFanCommand(string command) {
+            onConsole?.Invoke($"Address {Address} {nameof(sendFanCommand)}, command = {command}");
+            if (!fanModes.TryGetValue(command ?? string.Empty, out string value)) {
+                return;
+            }
+
+            currentFanMode = command;
+            sendToDevice("fan_mode", value);
+        }
+
+        public override void setHeatTemp(double temp) {
+            onConsole?.Invoke($"Address {Address} {nameof(setHeatTemp)}, temp = {temp}");
+            heat.value = temp;
+            sendToDevice("heat_setpoint", hub2String(temp));
+        }
+
+        public override void setCoolTemp(double temp) {
+            onConsole?.Invoke($"Address {Address} {nameof(setCoolTemp)}, temp = {temp}");
+            cool.value = temp;
+            sendToDevice("cool_setpoint", hub2String(temp));
+        }
+
+        public override void setAutoTemp(double temp) {
+            onConsole?.Invoke($"Address {Address} {nameof(setAutoTemp)}, temp = {temp}");
+            // Without setpoint control, the auto setpoint goes to cool in COOL mode and to heat
+            // otherwise.
+            if (!isSetpointControl) {
+                if (currentMode == "COOL") {
+                    setCoolTemp(temp);
+                } else {
+                    setHeatTemp(temp);
+                }
+            } else {
+                auto.value = temp;
+                sendToDevice("setpoint", hub2String(temp));
+            }
+        }
+
+        public override void setSlabTemp(double temp) {
+            onConsole?.Invoke($"Address {Address} {nameof(setSlabTemp)}, temp = {temp}");
+            if (!hasSlab) {
+                return;
+            }
+
+            slab.value = temp;
+            // Kept so switching the slab back on restores this value.
+            lastSlabSetpoint = temp;
+            sendToDevice("slab_setpoint", hub2String(temp));
+        }
+
+        public override void setSlabOn(bool on) {
+            onConsole?.Invoke($"Address {Address} {nameof(setSlabOn)} on = {on}, FloorOnly = {isFloorOnly}");
+            if (!hasSlabSwitch) {
+                return;
+            }
+
+            slabOn = on;
+            // Floor-only units switch the slab through mode HEAT or OFF. Other units send
+            // slabOffValue to turn it off and the last slab setpoint to turn it back on.
+            if (isFloorOnly) {
+                currentMode = (on ? "HEAT" : "OFF");
+                sendToDevice("mode", on ? "HEAT" : "OFF");
+            } else {
+                sendToDevice("slab_setpoint", on ? hub2String(lastSlabSetpoint) : slabOffValue);
+            }
+        }
+
+        public override void sync() {
+            onConsole?.Invoke($"Address {Address} {nameof(sync)}");
+            cloud.requestSync(this);
+        }
+        private void TimerElapsed() {
+            cloud.requestSync(this);
+        }
+    }
+}
