@@ -8,11 +8,11 @@ using System.Linq;
 
 namespace SOLNOTEC.Devices {
     /// <summary>
-    /// One thermostat reached through the cloud hub. Reads arrive through update(); the set and
+    /// One thermostat reached through the cloud hub. Reads arrive through readAnswer(); the set and
     /// send methods change local state at once and hold the sent value, so reads that are not yet
     /// current do not undo it.
     /// </summary>
-    public class TekmarCloudThermostat : CPLLCHVACDevice, ICPLLCCloudThermostat {
+    public class TekmarCloudThermostat : CPLLCHVACDevice, IDevice {
         private readonly SOLNOTECTekmarCloud cloud;
         private readonly object syncLock = new object();
         /// <summary>
@@ -128,11 +128,11 @@ Model {Model}
         /// </summary>
         private void SetScale(SOLNOTECRange range, JObject scales, double minF, double maxF) {
             onConsole?.Invoke($"Address {Address} {nameof(SetScale)} {minF}, {maxF}");
-            if (!SOLNOTECTekmarCloud.tryGetDouble(scales?["min"], out double result)) {
+            if (!SOLNOTECTekmarCloud.text(scales?["min"], out double result)) {
                 result = hubScale ? SOLNOTECTekmarCloud.toCelsius(minF) : minF;
             }
 
-            if (!SOLNOTECTekmarCloud.tryGetDouble(scales?["max"], out double result2)) {
+            if (!SOLNOTECTekmarCloud.text(scales?["max"], out double result2)) {
                 result2 = hubScale ? SOLNOTECTekmarCloud.toCelsius(maxF) : maxF;
             }
 
@@ -153,7 +153,7 @@ Model {Model}
                 }
 
                 isCentigrade = celsius;
-                // Makes the next update() rerun setSupports, so the ranges are rebuilt in the new
+                // Makes the next readAnswer() rerun setSupports, so the ranges are rebuilt in the new
                 // scale.
                 supportsSet = false;
             }
@@ -168,7 +168,9 @@ Model {Model}
                 "heat_setpoint" => "HEAT",
                 "heat" => "HEAT",
                 "cool_setpoint" => "COOL",
+                "cool" => "COOL",
                 "aux" => "AUX",
+                "fanauto" => "AUX",
                 "orc" => "Auto",
                 "fan_mode" => "Auto",
                 _ => "OFF"
@@ -193,45 +195,45 @@ Model {Model}
             return true;
         }
         private static string getValue(JObject value) {
-            return SOLNOTECTekmarCloud.getString(value?["value"]);
+            return SOLNOTECTekmarCloud.text(value?["value"]);
         }
         /// <summary>
         /// Applies one hub read under syncLock. The scale and capabilities are set first because
         /// every scale2hub call below depends on them. Any exception is reported, not thrown, so
         /// the fields set before it stay updated.
         /// </summary>
-        void ICPLLCCloudThermostat.update(JObject data, bool Celsius, bool connected, ICPLLCCloudSender sender) {
+        void IDevice.readAnswer(JObject data, bool Celsius, bool connected, Building building) {
             onConsole?.Invoke($"Address {Address} update, isAvailable {connected}");
             try {
                 lock (syncLock) {
                     isCentigrade = Celsius;
                     JObject jObject = getSection(data, "scales");
-                    // hubScale is true only for the exact text "Fahrenheit".
-                    hubScale = getValue(jObject) == "Fahrenheit";
+                    // hubScale is true when the hub counts in Celsius, for the exact text "Celsius".
+                    hubScale = getValue(jObject) == "Celsius";
                     // Capabilities and ranges are built on the first read and again only after
                     // setScale changes the scale.
                     if (!supportsSet) {
                         setSupports(data);
                     }
 
-                    setType(SOLNOTECTekmarCloud.getString(data, "type"));
-                    setProduct(SOLNOTECTekmarCloud.getString(data, "product"));
-                    FirmwareVersion = SOLNOTECTekmarCloud.getString(data, "firmware_version");
+                    setType(SOLNOTECTekmarCloud.text(data, "type"));
+                    setProduct(SOLNOTECTekmarCloud.text(data, "product"));
+                    FirmwareVersion = SOLNOTECTekmarCloud.text(data, "firmware_version");
                     isAvailable = connected;
-                    setDemand(SOLNOTECTekmarCloud.getString(data, "demand"));
-                    processName(SOLNOTECTekmarCloud.getString(data, "float_setpoint"));
+                    setDemand(SOLNOTECTekmarCloud.text(data, "demand"));
+                    processName(SOLNOTECTekmarCloud.text(data, "name"));
                     JObject jObject2 = getSection(data, "heat_setpoint");
-                    if (!skipValue("heat_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out double result)) {
+                    if (!skipValue("heat_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out double result)) {
                         heat.value = scale2hub(result);
                     }
 
                     jObject2 = getSection(data, "cool_setpoint");
-                    if (!skipValue("cool_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
+                    if (!skipValue("cool_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out result)) {
                         cool.value = scale2hub(result);
                     }
 
                     jObject2 = getSection(data, "setpoint");
-                    if (!skipValue("setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
+                    if (!skipValue("setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out result)) {
                         auto.value = scale2hub(result);
                     }
 
@@ -239,7 +241,7 @@ Model {Model}
                     // A slab setpoint that is missing or 0 is not stored and reads as slab off.
                     // Floor-only units take slabOn from the mode instead.
                     if (hasSlab && !skipValue("slab_setpoint", getValue(jObject2))) {
-                        bool flag = SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result) && result != 0;
+                        bool flag = SOLNOTECTekmarCloud.text(jObject2?["value"], out result) && result != 0;
                         if (flag) {
                             slab.value = scale2hub(result);
                             lastSlabSetpoint = slab.value;
@@ -252,8 +254,8 @@ Model {Model}
 
                     // Setpoint-control units have no mode, so their currentMode stays as set in
                     // setSupports.
-                    if (!isSetpointControl && !skipValue("mode", SOLNOTECTekmarCloud.getString(data, "mode"))) {
-                        currentMode = mapMode(SOLNOTECTekmarCloud.getString(data, "mode"));
+                    if (!isSetpointControl && !skipValue("mode", SOLNOTECTekmarCloud.text(data, "mode"))) {
+                        currentMode = mapMode(SOLNOTECTekmarCloud.text(data, "mode"));
                         acMode = currentMode;
                         isOn = currentMode != "OFF";
                         if (isFloorOnly) {
@@ -268,20 +270,21 @@ Model {Model}
                     }
 
                     jObject2 = getSection(data, "fan_mode");
-                    if (hasFan && !skipValue("fan_mode", getValue(jObject2)) && SOLNOTECTekmarCloud.tryGetDouble(jObject2?["value"], out result)) {
-                        // A fan value of 0 means FanAuto; any other number means continuous.
-                        currentFanMode = ((result == 0) ? "FanAuto" : "FanContinuous");
+                    if (hasFan && !skipValue("fan_mode", getValue(jObject2)) && getValue(jObject2).Length > 0) {
+                        // A fan value of 0 means FanAuto; any other value, as the CONTINUOUS that
+                        // fanModes sends, means continuous.
+                        currentFanMode = ((SOLNOTECTekmarCloud.text(jObject2?["value"], out result) && result == 0) ? "FanAuto" : "FanContinuous");
                     }
 
                     JObject jObject3 = data?["inputTemperatures"] as JObject;
-                    setHasAirTemp(SOLNOTECTekmarCloud.tryGetDouble(jObject3?["airTemperature"], out result));
+                    setHasAirTemp(SOLNOTECTekmarCloud.text(jObject3?["airTemperature"], out result));
                     if (hasAirTemp) {
                         setAirTemp(scale2hub(result));
                     }
 
                     // slab_setpoint under inputTemperatures is preferred over floorTemperature as
                     // the floor reading.
-                    hasFloorTemp = SOLNOTECTekmarCloud.tryGetDouble(jObject3?["slab_setpoint"], out result) || SOLNOTECTekmarCloud.tryGetDouble(jObject3?["floorTemperature"], out result);
+                    hasFloorTemp = SOLNOTECTekmarCloud.text(jObject3?["slab_setpoint"], out result) || SOLNOTECTekmarCloud.text(jObject3?["floorTemperature"], out result);
                     if (hasFloorTemp) {
                         floorTemp = scale2hub(result);
                     }
@@ -289,25 +292,25 @@ Model {Model}
                     // Source order for currentTemp: floor on floor-only units, then air, then
                     // floor, then outdoor.
                     bool flag2 = isFloorOnly && hasFloorTemp;
-                    hasCurrentTemp = flag2 || hasAirTemp || hasFloorTemp || SOLNOTECTekmarCloud.tryGetDouble(data?["outdoorTemperature"], out result);
+                    hasCurrentTemp = flag2 || hasAirTemp || hasFloorTemp || SOLNOTECTekmarCloud.text(data?["outdoorTemperature"], out result);
                     if (flag2) {
                         currentTemp = floorTemp;
                     } else if (hasAirTemp) {
                         currentTemp = airTemp;
                     } else if (hasFloorTemp) {
                         currentTemp = floorTemp;
-                    } else if (SOLNOTECTekmarCloud.tryGetDouble(data?["outdoorTemperature"], out result)) {
+                    } else if (SOLNOTECTekmarCloud.text(data?["outdoorTemperature"], out result)) {
                         currentTemp = scale2hub(result);
                     }
 
                     // Humidity counts only when it is above 0 and at most 100.
-                    hasHumidity = (SOLNOTECTekmarCloud.tryGetDouble(jObject3?["indoorHumidity"], out result) && (result > 0) && (result <= 100));
+                    hasHumidity = (SOLNOTECTekmarCloud.text(jObject3?["indoorHumidity"], out result) && (result > 0) && (result <= 100));
                     if (hasHumidity) {
                         humidity = result;
                     }
                 }
             } catch (Exception exception) {
-                onException?.Invoke("Address " + Address + ":update()", exception);
+                onException?.Invoke("Address " + Address + ":readAnswer()", exception);
             }
         }
         private void processName(string input) {
@@ -327,7 +330,7 @@ Model {Model}
         /// </summary>
         private void setSupports(JObject data) {
             onConsole?.Invoke($"Address {Address} {nameof(setSupports)} initial");
-            Model = SOLNOTECTekmarCloud.getString(data, "model");
+            Model = SOLNOTECTekmarCloud.text(data, "model");
             JObject jObject = getSection(data, "heat_setpoint");
             JObject jObject2 = getSection(data, "cool_setpoint");
             JObject jObject3 = getSection(data, "slab_setpoint");
@@ -348,8 +351,8 @@ Model {Model}
             slabOffValue = string.Empty;
             // When several entries have func OFF, the last one sets slabOffValue.
             foreach (JObject item in ((jObject3?["info"] as JArray) ?? new JArray()).OfType<JObject>()) {
-                if (SOLNOTECTekmarCloud.getString(item, "func").Equals("OFF", StringComparison.OrdinalIgnoreCase)) {
-                    slabOffValue = SOLNOTECTekmarCloud.getString(item, "value");
+                if (SOLNOTECTekmarCloud.text(item, "func").Equals("OFF", StringComparison.OrdinalIgnoreCase)) {
+                    slabOffValue = SOLNOTECTekmarCloud.text(item, "value");
                 }
             }
             // The slab can be switched only on floor-only units, or when the hub lists an OFF
@@ -358,7 +361,7 @@ Model {Model}
             modes.Clear();
             if (!isSetpointControl && !isFloorOnly) {
                 IEnumerable<JObject> source = ((jObject5?["info"] as JArray) ?? new JArray()).OfType<JObject>();
-                Func<JObject, string> func = (JObject x) => SOLNOTECTekmarCloud.getString(x, "value");
+                Func<JObject, string> func = (JObject x) => SOLNOTECTekmarCloud.text(x, "value");
                 Func<JObject, string> keySelector = x => func(x);
                 List<string> list = source.Select(keySelector).ToList();
                 // If the hub lists no modes, OFF and HEAT are assumed.
@@ -400,7 +403,7 @@ Model {Model}
         /// </summary>
         private void sendToDevice(string key, string value) {
             onConsole?.Invoke($"Address {Address} {nameof(sendToDevice)} {key} {value}");
-            if (cloud.isClosed()) {
+            if (cloud.isCanceled()) {
                 return;
             }
 
@@ -408,7 +411,7 @@ Model {Model}
                 pendingValues[key] = new KeyValuePair<string, DateTime>(value, DateTime.UtcNow.AddSeconds(45.0));
             }
 
-            if (!cloud.sendCommand(this, key, value)) {
+            if (!cloud.write(this, key, value)) {
                 lock (syncLock) {
                     pendingValues.Remove(key);
                 }
@@ -503,10 +506,10 @@ Model {Model}
 
         public override void sync() {
             onConsole?.Invoke($"Address {Address} {nameof(sync)}");
-            cloud.requestSync(this);
+            cloud.pollDevice(this);
         }
         private void TimerElapsed() {
-            cloud.requestSync(this);
+            cloud.pollDevice(this);
         }
     }
 }

@@ -1,4 +1,5 @@
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.License;
 using SOLNOTEC.SDK.Extension;
 
 namespace SOLNOTEC.SDK.Device
@@ -7,7 +8,7 @@ namespace SOLNOTEC.SDK.Device
         public CPLLCSDKDeviceListInterlock(ICPLLCOwner owner, SOLNOTECListButtonsDevice device, string item, int number = 10) : base(owner, device, item, number) { }
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
-            onConsole?.Invoke(string.Format(ar.kq(-1322954581), bap().Name, item, number));
+            onConsole?.Invoke(string.Format(SOLNOTECStrings.Get(-1322954581), bap().Name, item, number));
             return new CPLLCSDKExtensionUIListInterlock(ekg(), ekh().coverType, 100, item, number);
         }
         /// <summary>
@@ -18,7 +19,7 @@ namespace SOLNOTEC.SDK.Device
         {
             // Logs even when the list isn't an interlock list, in which case the mode change below
             // is skipped.
-            onConsole?.Invoke(ar.kq(-1322954670) + bap().Name + ar.kq(-1322925370) + mode);
+            onConsole?.Invoke(SOLNOTECStrings.Get(-1322954670) + bap().Name + SOLNOTECStrings.Get(-1322925370) + mode);
             (_list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
         }
     }

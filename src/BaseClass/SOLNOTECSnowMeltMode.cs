@@ -1,0 +1,8 @@
+namespace SOLNOTEC.BaseClass
+{
+    public enum SOLNOTECSnowMeltMode
+    {
+        off,
+        on
+    }
+}
