@@ -11,7 +11,7 @@ namespace SOLNOTEC.Support
     // that base address instead, with the path and query kept.
     public class SOLNOTECHttp : IDisposable
     {
-        public const string cBaseVariable = "SOLNOTEC_HTTP_BASE";
+        private const string cBaseVariable = "SOLNOTEC_HTTP_BASE";
 
         // Delegates
         public Action<string> onConsole;
