@@ -25,22 +25,16 @@ namespace SOLNOTEC.SDK.Device
             return new CPLLCSDKExtensionUIButtonList(owner, device.coverType, 100, item, number);
         }
 
-        // The device the list shows.
-        protected SOLNOTECBaseDevice bap()
+        // The device the list shows, with its cover type.
+        protected SOLNOTECListButtonsDevice getDevice()
         {
             return device;
         }
 
         // The driver the UI list is made for.
-        protected ICPLLCOwner ekg()
+        protected ICPLLCOwner getOwner()
         {
             return owner;
-        }
-
-        // The device with its cover type.
-        protected SOLNOTECListButtonsDevice ekh()
-        {
-            return device;
         }
     }
 }

@@ -8,8 +8,8 @@ namespace SOLNOTEC.SDK.Device
         public CPLLCSDKDeviceListInterlock(ICPLLCOwner owner, SOLNOTECListButtonsDevice device, string item, int number = 10) : base(owner, device, item, number) { }
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
-            onConsole?.Invoke(string.Format(SOLNOTECStrings.Get(-1322954581), bap().Name, item, number));
-            return new CPLLCSDKExtensionUIListInterlock(ekg(), ekh().coverType, 100, item, number);
+            onConsole?.Invoke(string.Format(SOLNOTECStrings.Get(-1322954581), getDevice().Name, item, number));
+            return new CPLLCSDKExtensionUIListInterlock(getOwner(), getDevice().coverType, 100, item, number);
         }
         /// <summary>
         /// Never null: empty when the list isn't an interlock list or its Current is null.
@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK.Device
         {
             // Logs even when the list isn't an interlock list, in which case the mode change below
             // is skipped.
-            onConsole?.Invoke(SOLNOTECStrings.Get(-1322954670) + bap().Name + SOLNOTECStrings.Get(-1322925370) + mode);
+            onConsole?.Invoke(SOLNOTECStrings.Get(-1322954670) + getDevice().Name + SOLNOTECStrings.Get(-1322925370) + mode);
             (_list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
         }
     }
