@@ -21,7 +21,7 @@ namespace SOLNOTEC.Devices {
         /// hold ends.
         /// </summary>
         private readonly Dictionary<string, KeyValuePair<string, DateTime>> pendingValues = new Dictionary<string, KeyValuePair<string, DateTime>>();
-        private bool hubScale;
+        private bool hubCelsius;
         public const int cHoldSeconds = 45;
         public const int cReadSeconds = 5;
         private bool supportsSet;
@@ -105,41 +105,41 @@ Model {Model}
         /// degrees and Fahrenheit values to whole degrees, with midpoints rounded away from zero;
         /// e.g. 21.3 gives 21.5 and 71.5 gives 72.
         /// </summary>
-        private double scale2hub(double fahrenheit) {
-            onConsole?.Invoke($"Address {Address} {nameof(scale2hub)} {fahrenheit}");
-            double temp = hubScale == isCentigrade ? fahrenheit : (isCentigrade ? SOLNOTECTekmarCloud.toCelsius(fahrenheit) : SOLNOTECTekmarCloud.toFahrenheit(fahrenheit));
+        private double scale2hub(double hubTemp) {
+            onConsole?.Invoke($"Address {Address} {nameof(scale2hub)} {hubTemp}");
+            double temp = hubCelsius == isCentigrade ? hubTemp : (isCentigrade ? SOLNOTECTekmarCloud.toCelsius(hubTemp) : SOLNOTECTekmarCloud.toFahrenheit(hubTemp));
             return isCentigrade ? Math.Round(temp * 2, MidpointRounding.AwayFromZero) / 2 : Math.Round(temp, MidpointRounding.AwayFromZero);
         }
         /// <summary>
         /// Formats a controller value for the hub. Half degrees are written with "0.0#" when
-        /// hubScale is set, otherwise whole degrees, always in invariant culture so the decimal
+        /// hubCelsius is set, otherwise whole degrees, always in invariant culture so the decimal
         /// point is '.'; e.g. 21 gives "21.0" and 70.4 gives "70".
         /// </summary>
         private string hub2String(double roundedTemp) {
             onConsole?.Invoke($"Address {Address} {nameof(hub2String)} {roundedTemp}");
-            double temp = hubScale == isCentigrade ? roundedTemp : (hubScale ? SOLNOTECTekmarCloud.toCelsius(roundedTemp) : SOLNOTECTekmarCloud.toFahrenheit(roundedTemp));
-            return hubScale ? (Math.Round(temp * 2, MidpointRounding.AwayFromZero) / 2).ToString("0.0#", CultureInfo.InvariantCulture) : Math.Round(temp, MidpointRounding.AwayFromZero).ToString("0", CultureInfo.InvariantCulture);
+            double temp = hubCelsius == isCentigrade ? roundedTemp : (hubCelsius ? SOLNOTECTekmarCloud.toCelsius(roundedTemp) : SOLNOTECTekmarCloud.toFahrenheit(roundedTemp));
+            return hubCelsius ? (Math.Round(temp * 2, MidpointRounding.AwayFromZero) / 2).ToString("0.0#", CultureInfo.InvariantCulture) : Math.Round(temp, MidpointRounding.AwayFromZero).ToString("0", CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Sets a range's limits from the hub's min and max, or from the given Fahrenheit defaults,
-        /// converted when hubScale is set. Limits are snapped inward to the step. The 0.0001 keeps
+        /// converted when hubCelsius is set. Limits are snapped inward to the step. The 0.0001 keeps
         /// a value already on a step from moving a whole step; e.g. 4.5 C gives 9 - 0.0001, ceiled
         /// to 9, times 0.5, which is 4.5.
         /// </summary>
-        private void SetScale(SOLNOTECRange range, JObject scales, double minF, double maxF) {
-            onConsole?.Invoke($"Address {Address} {nameof(SetScale)} {minF}, {maxF}");
-            if (!SOLNOTECTekmarCloud.text(scales?["min"], out double result)) {
-                result = hubScale ? SOLNOTECTekmarCloud.toCelsius(minF) : minF;
+        private void setLimits(SOLNOTECRange range, JObject scales, double minF, double maxF) {
+            onConsole?.Invoke($"Address {Address} {nameof(setLimits)} {minF}, {maxF}");
+            if (!SOLNOTECTekmarCloud.text(scales?["min"], out double minimum)) {
+                minimum = hubCelsius ? SOLNOTECTekmarCloud.toCelsius(minF) : minF;
             }
 
-            if (!SOLNOTECTekmarCloud.text(scales?["max"], out double result2)) {
-                result2 = hubScale ? SOLNOTECTekmarCloud.toCelsius(maxF) : maxF;
+            if (!SOLNOTECTekmarCloud.text(scales?["max"], out double maximum)) {
+                maximum = hubCelsius ? SOLNOTECTekmarCloud.toCelsius(maxF) : maxF;
             }
 
-            double num = isCentigrade ? 0.5 : 1;
-            range.min = Math.Ceiling(scale2hub(result) / num - 0.0001) * num;
-            range.max = Math.Floor(scale2hub(result2) / num + 0.0001) * num;
-            range.step = num;
+            double step = isCentigrade ? 0.5 : 1;
+            range.min = Math.Ceiling(scale2hub(minimum) / step - 0.0001) * step;
+            range.max = Math.Floor(scale2hub(maximum) / step + 0.0001) * step;
+            range.step = step;
             // A value outside the new limits falls back to 21 (Celsius) or 70 (Fahrenheit).
             if (range.value < range.min || range.value > range.max) {
                 range.value = (isCentigrade ? 21 : 70);
@@ -207,9 +207,9 @@ Model {Model}
             try {
                 lock (syncLock) {
                     isCentigrade = Celsius;
-                    JObject jObject = getSection(data, "scales");
-                    // hubScale is true when the hub counts in Celsius, for the exact text "Celsius".
-                    hubScale = getValue(jObject) == "Celsius";
+                    JObject scales = getSection(data, "scales");
+                    // Only the exact text "Celsius" marks a Celsius hub.
+                    hubCelsius = getValue(scales) == "Celsius";
                     // Capabilities and ranges are built on the first read and again only after
                     // setScale changes the scale.
                     if (!supportsSet) {
@@ -222,33 +222,33 @@ Model {Model}
                     isAvailable = connected;
                     setDemand(SOLNOTECTekmarCloud.text(data, "demand"));
                     processName(SOLNOTECTekmarCloud.text(data, "name"));
-                    JObject jObject2 = getSection(data, "heat_setpoint");
-                    if (!skipValue("heat_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out double result)) {
+                    JObject section = getSection(data, "heat_setpoint");
+                    if (!skipValue("heat_setpoint", getValue(section)) && SOLNOTECTekmarCloud.text(section?["value"], out double result)) {
                         heat.value = scale2hub(result);
                     }
 
-                    jObject2 = getSection(data, "cool_setpoint");
-                    if (!skipValue("cool_setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out result)) {
+                    section = getSection(data, "cool_setpoint");
+                    if (!skipValue("cool_setpoint", getValue(section)) && SOLNOTECTekmarCloud.text(section?["value"], out result)) {
                         cool.value = scale2hub(result);
                     }
 
-                    jObject2 = getSection(data, "setpoint");
-                    if (!skipValue("setpoint", getValue(jObject2)) && SOLNOTECTekmarCloud.text(jObject2?["value"], out result)) {
+                    section = getSection(data, "setpoint");
+                    if (!skipValue("setpoint", getValue(section)) && SOLNOTECTekmarCloud.text(section?["value"], out result)) {
                         auto.value = scale2hub(result);
                     }
 
-                    jObject2 = getSection(data, "slab_setpoint");
+                    section = getSection(data, "slab_setpoint");
                     // A slab setpoint that is missing or 0 is not stored and reads as slab off.
                     // Floor-only units take slabOn from the mode instead.
-                    if (hasSlab && !skipValue("slab_setpoint", getValue(jObject2))) {
-                        bool flag = SOLNOTECTekmarCloud.text(jObject2?["value"], out result) && result != 0;
-                        if (flag) {
+                    if (hasSlab && !skipValue("slab_setpoint", getValue(section))) {
+                        bool slabSet = SOLNOTECTekmarCloud.text(section?["value"], out result) && result != 0;
+                        if (slabSet) {
                             slab.value = scale2hub(result);
                             lastSlabSetpoint = slab.value;
                         }
 
                         if (!isFloorOnly) {
-                            slabOn = flag;
+                            slabOn = slabSet;
                         }
                     }
 
@@ -269,31 +269,31 @@ Model {Model}
                         auto.value = currentMode == "COOL" ? cool.value : heat.value;
                     }
 
-                    jObject2 = getSection(data, "fan_mode");
-                    if (hasFan && !skipValue("fan_mode", getValue(jObject2)) && getValue(jObject2).Length > 0) {
+                    section = getSection(data, "fan_mode");
+                    if (hasFan && !skipValue("fan_mode", getValue(section)) && getValue(section).Length > 0) {
                         // A fan value of 0 means FanAuto; any other value, as the CONTINUOUS that
                         // fanModes sends, means continuous.
-                        currentFanMode = ((SOLNOTECTekmarCloud.text(jObject2?["value"], out result) && result == 0) ? "FanAuto" : "FanContinuous");
+                        currentFanMode = ((SOLNOTECTekmarCloud.text(section?["value"], out result) && result == 0) ? "FanAuto" : "FanContinuous");
                     }
 
-                    JObject jObject3 = data?["inputTemperatures"] as JObject;
-                    setHasAirTemp(SOLNOTECTekmarCloud.text(jObject3?["airTemperature"], out result));
+                    JObject inputs = data?["inputTemperatures"] as JObject;
+                    setHasAirTemp(SOLNOTECTekmarCloud.text(inputs?["airTemperature"], out result));
                     if (hasAirTemp) {
                         setAirTemp(scale2hub(result));
                     }
 
                     // slab_setpoint under inputTemperatures is preferred over floorTemperature as
                     // the floor reading.
-                    hasFloorTemp = SOLNOTECTekmarCloud.text(jObject3?["slab_setpoint"], out result) || SOLNOTECTekmarCloud.text(jObject3?["floorTemperature"], out result);
+                    hasFloorTemp = SOLNOTECTekmarCloud.text(inputs?["slab_setpoint"], out result) || SOLNOTECTekmarCloud.text(inputs?["floorTemperature"], out result);
                     if (hasFloorTemp) {
                         floorTemp = scale2hub(result);
                     }
 
                     // Source order for currentTemp: floor on floor-only units, then air, then
                     // floor, then outdoor.
-                    bool flag2 = isFloorOnly && hasFloorTemp;
-                    hasCurrentTemp = flag2 || hasAirTemp || hasFloorTemp || SOLNOTECTekmarCloud.text(data?["outdoorTemperature"], out result);
-                    if (flag2) {
+                    bool floorFirst = isFloorOnly && hasFloorTemp;
+                    hasCurrentTemp = floorFirst || hasAirTemp || hasFloorTemp || SOLNOTECTekmarCloud.text(data?["outdoorTemperature"], out result);
+                    if (floorFirst) {
                         currentTemp = floorTemp;
                     } else if (hasAirTemp) {
                         currentTemp = airTemp;
@@ -304,7 +304,7 @@ Model {Model}
                     }
 
                     // Humidity counts only when it is above 0 and at most 100.
-                    hasHumidity = (SOLNOTECTekmarCloud.text(jObject3?["indoorHumidity"], out result) && (result > 0) && (result <= 100));
+                    hasHumidity = (SOLNOTECTekmarCloud.text(inputs?["indoorHumidity"], out result) && (result > 0) && (result <= 100));
                     if (hasHumidity) {
                         humidity = result;
                     }
@@ -331,26 +331,26 @@ Model {Model}
         private void setSupports(JObject data) {
             onConsole?.Invoke($"Address {Address} {nameof(setSupports)} initial");
             Model = SOLNOTECTekmarCloud.text(data, "model");
-            JObject jObject = getSection(data, "heat_setpoint");
-            JObject jObject2 = getSection(data, "cool_setpoint");
-            JObject jObject3 = getSection(data, "slab_setpoint");
-            JObject jObject4 = getSection(data, "setpoint");
-            JObject jObject5 = getSection(data, "mode");
-            JObject jObject6 = getSection(data, "fan_mode");
-            setSetpointControl(isSetpointControl || ((jObject4 != null) && (jObject == null) && (jObject2 == null)));
-            hasSlab = !isSetpointControl && (jObject3 != null);
-            setFloorOnly(hasSlab && (jObject == null) && (jObject2 == null));
+            JObject heatSection = getSection(data, "heat_setpoint");
+            JObject coolSection = getSection(data, "cool_setpoint");
+            JObject slabSection = getSection(data, "slab_setpoint");
+            JObject setpointSection = getSection(data, "setpoint");
+            JObject modeSection = getSection(data, "mode");
+            JObject fanSection = getSection(data, "fan_mode");
+            setSetpointControl(isSetpointControl || ((setpointSection != null) && (heatSection == null) && (coolSection == null)));
+            hasSlab = !isSetpointControl && (slabSection != null);
+            setFloorOnly(hasSlab && (heatSection == null) && (coolSection == null));
             hasThermostat = !isFloorOnly;
             useSingleSetPoint = isSetpointControl;
-            SetScale(heat, jObject, 40.0, 95.0);
-            SetScale(cool, jObject2, 50.0, 100.0);
-            SetScale(slab, jObject3, 40.0, 122.0);
+            setLimits(heat, heatSection, 40.0, 95.0);
+            setLimits(cool, coolSection, 50.0, 100.0);
+            setLimits(slab, slabSection, 40.0, 122.0);
             // Auto uses the heat section's limits when there is no setpoint section.
-            SetScale(auto, jObject4 ?? jObject, 40.0, 190.0);
+            setLimits(auto, setpointSection ?? heatSection, 40.0, 190.0);
             lastSlabSetpoint = slab.value;
             slabOffValue = string.Empty;
             // When several entries have func OFF, the last one sets slabOffValue.
-            foreach (JObject item in ((jObject3?["info"] as JArray) ?? new JArray()).OfType<JObject>()) {
+            foreach (JObject item in ((slabSection?["info"] as JArray) ?? new JArray()).OfType<JObject>()) {
                 if (SOLNOTECTekmarCloud.text(item, "func").Equals("OFF", StringComparison.OrdinalIgnoreCase)) {
                     slabOffValue = SOLNOTECTekmarCloud.text(item, "value");
                 }
@@ -360,10 +360,8 @@ Model {Model}
             hasSlabSwitch = hasSlab && (isFloorOnly || (slabOffValue.Length > 0));
             modes.Clear();
             if (!isSetpointControl && !isFloorOnly) {
-                IEnumerable<JObject> source = ((jObject5?["info"] as JArray) ?? new JArray()).OfType<JObject>();
-                Func<JObject, string> func = (JObject x) => SOLNOTECTekmarCloud.text(x, "value");
-                Func<JObject, string> keySelector = x => func(x);
-                List<string> list = source.Select(keySelector).ToList();
+                IEnumerable<JObject> source = ((modeSection?["info"] as JArray) ?? new JArray()).OfType<JObject>();
+                List<string> list = source.Select(x => SOLNOTECTekmarCloud.text(x, "value")).ToList();
                 // If the hub lists no modes, OFF and HEAT are assumed.
                 if (list.Count == 0) {
                     list = new List<string> { "OFF", "HEAT" };
@@ -388,7 +386,7 @@ Model {Model}
             currentMode = (isSetpointControl ? "HEAT" : "OFF");
             fanModes.Clear();
             // Fan names map to the value sent. Units with a slab get no fan modes.
-            if (jObject6 != null && !hasSlab) {
+            if (fanSection != null && !hasSlab) {
                 fanModes.Add("FanAuto", "0");
                 fanModes.Add("FanContinuous", "CONTINUOUS");
                 currentFanMode = "FanAuto";
@@ -408,7 +406,7 @@ Model {Model}
             }
 
             lock (syncLock) {
-                pendingValues[key] = new KeyValuePair<string, DateTime>(value, DateTime.UtcNow.AddSeconds(45.0));
+                pendingValues[key] = new KeyValuePair<string, DateTime>(value, DateTime.UtcNow.AddSeconds(cHoldSeconds));
             }
 
             if (!cloud.write(this, key, value)) {
@@ -420,7 +418,7 @@ Model {Model}
             // Each send replaces the read timer, so only the newest send's timer asks for a sync.
             lock (syncLock) {
                 readTimer?.Dispose();
-                readTimer = new SOLNOTECTimer(TimerElapsed, 5.0, false, false);
+                readTimer = new SOLNOTECTimer(TimerElapsed, cReadSeconds, false, false);
             }
         }
 
