@@ -13,16 +13,16 @@ namespace SOLNOTEC.Devices
     {
         private readonly SOLNOTECTekmarCloud host;                                       // owns the REST transport
         private SOLNOTECTimer delay;                                                                     // re-reads the device after a write (lock sGuard)
-        private double host_meltTarget = 0;
-        private bool host_hasMeltTarget = false;
+        private double meltTargetValue = 0;
+        private bool hasMeltTargetValue = false;
         private readonly object sGuard = new object();                      // over the reverting state and the timer
         private string reverting = string.Empty;                                       // the mode just written, shown until the device echoes it
         private DateTime revertUntil = DateTime.MinValue;               // how long the written mode is held
-        private string host_building = string.Empty;
-        private string host_address = string.Empty;
-        private string host_prefix = string.Empty;
-        private string host_product = string.Empty;
-        private string host_demand = string.Empty;
+        private string buildingValue = string.Empty;
+        private string addressValue = string.Empty;
+        private string prefixValue = string.Empty;
+        private string productValue = string.Empty;
+        private string demandValue = string.Empty;
 
         // Constructor
         internal TekmarCloudSnowMelt(SOLNOTECTekmarCloud host, string building, string address, string id)
@@ -47,21 +47,21 @@ namespace SOLNOTEC.Devices
         // Fields
         public string building
         {
-            get { return host_building; }
-            set { host_building = value; }
+            get { return buildingValue; }
+            set { buildingValue = value; }
         }
 
-        public string address { get { return host_address; } private set { host_address = value; } }
+        public string address { get { return addressValue; } private set { addressValue = value; } }
 
-        public string prefix { get { return host_prefix; } set { host_prefix = value; } }
+        public string prefix { get { return prefixValue; } set { prefixValue = value; } }
 
-        public string product { get { return host_product; } private set { host_product = value; } }
+        public string product { get { return productValue; } private set { productValue = value; } }
 
-        public string demand { get { return host_demand; } private set { host_demand = value; } }
+        public string demand { get { return demandValue; } private set { demandValue = value; } }
 
-        public double meltTarget { get { return host_meltTarget; } private set { host_meltTarget = value; } }
+        public double meltTarget { get { return meltTargetValue; } private set { meltTargetValue = value; } }
 
-        public bool hasMeltTarget { get { return host_hasMeltTarget; } private set { host_hasMeltTarget = value; } }
+        public bool hasMeltTarget { get { return hasMeltTargetValue; } private set { hasMeltTargetValue = value; } }
 
         // Device reference
         public override string ToString()
@@ -90,17 +90,16 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke(string.Format("TekmarCloudSnowMelt -> convert - {0} - value {1}", Address, value));
 
-            // different is true for a Celsius display.
-            bool different = !useFahrenheit;
+            bool displayCelsius = !useFahrenheit;
 
             // When the raw scale matches the display, the value passes through; otherwise it is
             // converted. Celsius shows one decimal, Fahrenheit whole degrees: raw 50 F shown in
             // Celsius is 10.0, raw 21.46 C shown in Fahrenheit is 71.
-            return Math.Round(celsius == different ? value : different ? SOLNOTECTekmarCloud.toCelsius(value) : SOLNOTECTekmarCloud.toFahrenheit(value), different ? 1 : 0);
+            return Math.Round(celsius == displayCelsius ? value : displayCelsius ? SOLNOTECTekmarCloud.toCelsius(value) : SOLNOTECTekmarCloud.toFahrenheit(value), displayCelsius ? 1 : 0);
         }
 
         // Applies one device answer.
-        void IDevice.readAnswer(JObject item, bool celsius, bool available, Building builds)
+        void IDevice.readAnswer(JObject item, bool celsius, bool available, Building entry)
         {
             onConsole?.Invoke(string.Format("TekmarCloudSnowMelt -> readAnswer - {0} - available {1}", Address, available));
 
@@ -165,8 +164,8 @@ namespace SOLNOTEC.Devices
 
                     // Outdoor temperature is the building's; without a building or a reading it is
                     // marked absent.
-                    hasOutdoorTemp = builds != null && builds.hasOutdoorTemp;
-                    if (hasOutdoorTemp) { outdoorTemp = convert(builds.outdoorTemp, rawCelsius); }
+                    hasOutdoorTemp = entry != null && entry.hasOutdoorTemp;
+                    if (hasOutdoorTemp) { outdoorTemp = convert(entry.outdoorTemp, rawCelsius); }
                 }
             }
             catch (Exception ex) { onException?.Invoke("TekmarCloudSnowMelt -> " + Address + " - readAnswer", ex); }
@@ -185,7 +184,7 @@ namespace SOLNOTEC.Devices
                 // The mode is shown at once and held 45 seconds, so a poll that still sees the old
                 // state does not flip it back.
                 reverting = value;
-                revertUntil = DateTime.UtcNow.AddSeconds(45);
+                revertUntil = DateTime.UtcNow.AddSeconds(TekmarCloudThermostat.cHoldSeconds);
 
                 mode = value == "Snow melt" ? SOLNOTECSnowMeltMode.on : SOLNOTECSnowMeltMode.off;
                 isOn = isMelting;
@@ -203,7 +202,7 @@ namespace SOLNOTEC.Devices
                 delay?.Dispose();
                 // Replacing the timer means quick repeated writes lead to one re-read, a few
                 // seconds after the last.
-                delay = new SOLNOTECTimer(timerElapsed, 5, false, false);
+                delay = new SOLNOTECTimer(timerElapsed, TekmarCloudThermostat.cReadSeconds, false, false);
             }
         }
 
