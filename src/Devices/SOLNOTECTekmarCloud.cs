@@ -38,7 +38,7 @@ namespace SOLNOTEC.Devices
         private SOLNOTECHttp hHttp;                                                                              // REST client for the gateway
         private bool useCelsius;
         private bool hadTree;
-        private volatile bool isRunning;
+        private volatile bool isDisposed;
         private int missedPollLimit = 2;                                                                             // misses before a device leaves the system
         private readonly object sHttp = new object();                                                  // holds at most one REST call at a time
         private readonly object sClients = new object();
@@ -83,9 +83,9 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke("SOLNOTECTekmarCloud -> Dispose");
             try
             {
-                // Setting isRunning first makes every loop, request and write that checks it stop
+                // Setting isDisposed first makes every loop, request and write that checks it stop
                 // early, so a poll in flight cannot add devices once the platform is disposed.
-                isRunning = true;
+                isDisposed = true;
                 poller.Dispose();
 
                 foreach (SOLNOTECBaseDevice device in Devices)
@@ -200,7 +200,7 @@ namespace SOLNOTEC.Devices
 
                 // If the platform was disposed during the first poll, return without starting the
                 // poller or marking the link up.
-                if (isRunning)
+                if (isDisposed)
                     return success;
 
                 if (success)
@@ -247,7 +247,7 @@ namespace SOLNOTEC.Devices
             {
                 // Every tracked building takes one missed poll; its devices go unavailable only
                 // once missedPolls is reached.
-                foreach (Building entry in buildingAnswers())
+                foreach (Building entry in trackedBuildings())
                     missNext(entry);
 
                 isOnline = false;
@@ -261,7 +261,7 @@ namespace SOLNOTEC.Devices
             {
                 // Returning true on disposal keeps a cancelled cycle from being counted as a
                 // failure.
-                if (isRunning)
+                if (isDisposed)
                     return true;
 
                 string uid = text(entry, "uid");
@@ -313,9 +313,9 @@ namespace SOLNOTEC.Devices
         }
 
         // Snapshot of the tracked buildings under the lock.
-        private List<Building> buildingAnswers()
+        private List<Building> trackedBuildings()
         {
-            onConsole?.Invoke("SOLNOTECTekmarCloud -> buildingAnswers");
+            onConsole?.Invoke("SOLNOTECTekmarCloud -> trackedBuildings");
 
             lock (sClients)
                 return hBuildings.Values.ToList();
@@ -370,7 +370,7 @@ namespace SOLNOTEC.Devices
 
             foreach (JObject snowmelt in answers.OfType<JObject>())
             {
-                if (isRunning)
+                if (isDisposed)
                     return true;
 
                 string address = text(snowmelt, "address");
@@ -491,7 +491,7 @@ namespace SOLNOTEC.Devices
                 {
                     // If the platform was disposed while the new device was read, the device is
                     // dropped and onAdd never fires.
-                    if (isRunning)
+                    if (isDisposed)
                         return;
 
                     hDevices[key] = panel;
@@ -518,7 +518,7 @@ namespace SOLNOTEC.Devices
         // True once the platform is disposed.
         internal bool isCanceled()
         {
-            return isRunning;
+            return isDisposed;
         }
 
         internal void update(SOLNOTECBaseDevice device)
@@ -545,7 +545,7 @@ namespace SOLNOTEC.Devices
             {
                 // No identity client yet means Link has not run; the poller is told neither
                 // success nor failure.
-                if (isRunning || hB2C == null)
+                if (isDisposed || hB2C == null)
                     return;
 
                 bool had;
@@ -588,7 +588,7 @@ namespace SOLNOTEC.Devices
                     hBuildings.TryGetValue(device.building, out from);
 
                 // pollDevice does not take sPoll, so it can run beside a full poll cycle.
-                if (from == null || isRunning)
+                if (from == null || isDisposed)
                     return;
 
                 JObject item = request("GET", cApi + "api/Device/" + from.uid + "?snowMeltAddress=" + escape(device.address), null) as JObject;
@@ -641,7 +641,7 @@ namespace SOLNOTEC.Devices
             SOLNOTECAzureB2C identity = hB2C;
             SOLNOTECHttp http = hHttp;
 
-            if (identity == null || http == null || isRunning)
+            if (identity == null || http == null || isDisposed)
                 return null;
 
             // There are at most two tries. A 401 on the first drops the token and retries; a 401
