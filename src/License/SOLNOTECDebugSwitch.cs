@@ -105,8 +105,8 @@ namespace SOLNOTEC.License {
             sharedFlag = new SOLNOTECFileFlag(SOLNOTECStrings.Get(-1322921757), SOLNOTECStrings.Get(-1322921829));
 			// Both flags share the same handlers; either one being set turns debugging on.
 			foreach (SOLNOTECFileFlag flag in new SOLNOTECFileFlag[]{nameFlag, sharedFlag}) {
-                flag.onException = new Action<string, Exception>(flagException);
-                flag.onChanged = new Action<bool>(flagChanged);
+                flag.onException = flagException;
+                flag.onChanged = flagChanged;
 				flag.Start();
 			}
 
@@ -118,8 +118,8 @@ namespace SOLNOTEC.License {
 
 			polling = new SOLNOTECPolling();
 			polling.lowPriority = false;
-            polling.onException = new Action<string, Exception>(pollingException);
-            polling.onTimedout = new Action(pollAlsoOn);
+            polling.onException = pollingException;
+            polling.onTimedout = pollAlsoOn;
             polling.Start(30);
             pollAlsoOn();
 		}
@@ -156,7 +156,7 @@ namespace SOLNOTEC.License {
 			lock (lockObject) {
 				// On if any source is on: atStart, alsoOn, or either flag. Off only when all are
 				// clear.
-				onoff = (atStart == false) && (alsoOnState == false) && ((nameFlag?.isSet ?? false) == false) && ((sharedFlag?.isSet ?? false) == false) ? false : true;
+				onoff = atStart || alsoOnState || (nameFlag?.isSet ?? false) || (sharedFlag?.isSet ?? false);
 				if (onoff == isOn) {
 					return;
 				}

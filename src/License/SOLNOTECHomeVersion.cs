@@ -51,7 +51,7 @@ namespace SOLNOTEC.License {
 				}
 
 				// Compares major, then minor; e.g. 2.8 is at least 2.5, but not at least 3.0.
-				return (SOLNOTECHomeVersion.major > major) || ((SOLNOTECHomeVersion.major == major) && (SOLNOTECHomeVersion.minor >= minor)) ? true : false;
+				return (SOLNOTECHomeVersion.major > major) || ((SOLNOTECHomeVersion.major == major) && (SOLNOTECHomeVersion.minor >= minor));
 			}
 		}
         /// <summary>
